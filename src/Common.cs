@@ -180,7 +180,7 @@ static class MediaInfo {
         bool empty = Common.IsEmpty(folder);
         if (System.IO.File.Exists(System.IO.Path.Combine(folder, "MediaInfo.dll"))) {
             if (!empty) {
-                string path = Environment.GetEnvironmentVariable("path");
+                string path = Environment.GetEnvironmentVariable("path") ?? "";
                 // A trailing ';' is needed so that "folder;" matching finds only whole entries.
                 if(!path.EndsWith(";")){ path += ";"; }
                 if (!path.ToLower().Contains(folder.ToLower() + ";")) {
