@@ -53,8 +53,9 @@ public class JobTests
     [Fact]
     public void RealTypeIsNamedInTheCaptionUntilAltE()
     {
-        string mkv = Path.ChangeExtension(Media.Wave("riff.wav"), "mkv");
-        File.Copy(Path.ChangeExtension(mkv, "wav"), mkv, true);
+        string wav = Media.Wave("riff.wav");
+        string mkv = Path.ChangeExtension(wav, "mkv");
+        File.Copy(wav, mkv, true);
         string avi = Path.Combine(Path.GetTempPath(), "ebml.avi");
         File.WriteAllBytes(avi, new byte[] { 0x1A, 0x45, 0xDF, 0xA3, 0x8F, 0x42, 0x82, 0x88, 0x6D, 0x61, 0x74, 0x72, 0x6F, 0x73, 0x6B, 0x61, 0x42, 0x87, 0x81, 0x04 });
 
@@ -107,8 +108,7 @@ public class JobTests
     [Fact]
     public void MakeItRegistersTheTickedAndRemovesTheOthers()
     {
-        using (new MainForm(new string[0]))
-        using (var keys = new ClassKeys("mitesta", "mitestb"))
+        using (new ClassKeys("mitesta", "mitestb"))
         {
             Assert.True(MainForm.Associate("mitesta,mitestb", 1));
             Assert.True(MainForm.Registered("mitesta", false));
