@@ -103,7 +103,8 @@ public class RuleTests
     {
         Assert.Equal(JobTests.Folder, MediaInfo.FindMediaPath(JobTests.Folder, true));
         Assert.Equal(JobTests.Folder, MediaInfo.FindMediaPath(Path.GetDirectoryName(JobTests.Folder), false));
-        Assert.Null(MediaInfo.FindMediaPath(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName, false));
+        using (new InFolder())
+            Assert.Null(MediaInfo.FindMediaPath(Directory.GetCurrentDirectory(), false));
     }
 
     [Fact]
