@@ -337,6 +337,8 @@ internal class MainForm : Form {
 	/// </summary>
 	public static bool Registered (string ext, bool delete) {
 		string	subKey = GetPath(ext);
+		if (subKey == null)
+			return false;
 
 		RegistryKey	mainKey = Registry.ClassesRoot;
 		RegistryKey	sKey = mainKey.OpenSubKey(subKey, false);

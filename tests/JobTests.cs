@@ -119,6 +119,10 @@ public class JobTests
             Assert.True(MainForm.Associate("mitesta,mitestb", 2));
             Assert.False(MainForm.Registered("mitesta", false));
             Assert.True(MainForm.Registered("mitestb", false));
+
+            // An unticked extension whose key is gone counts as not registered.
+            Assert.True(MainForm.Associate("mitestnokey,mitesta", 2));
+            Assert.True(MainForm.Registered("mitesta", false));
         }
     }
 
