@@ -66,25 +66,25 @@ internal static class Common {
         return color.IsEmpty || color.ToArgb() == 0;
     }
     public static Color GetHueColor(Color color, int hue) {
-        int CU1, CU2, SHL;
-        ColorRGBToHLS(color.ToArgb(), out CU1, out CU2, out SHL);
+        int oldHue, lum, sat;
+        ColorRGBToHLS(color.ToArgb(), out oldHue, out lum, out sat);
         // Shlwapi HLS values run from 0 to 240. Keeping saturation at 24 or more makes sure the
         // new hue still shows.
-        return FromRGB(ColorHLSToRGB((short)hue, (short)CU2, (short)Math.Max(SHL, 24)));
+        return FromRGB(ColorHLSToRGB((short)hue, (short)lum, (short)Math.Max(sat, 24)));
     }
     public static Color GetLumColor(Color color, int lum) {
-        int CUR, CUL, SHL;
-        ColorRGBToHLS(color.ToArgb(), out CUR, out CUL, out SHL);
+        int hue, oldLum, sat;
+        ColorRGBToHLS(color.ToArgb(), out hue, out oldLum, out sat);
         // A saturation floor of 4 keeps a slight tint at the new luminance.
-        return FromRGB(ColorHLSToRGB((short)CUR, (short)lum, (short)Math.Max(SHL, 4)));
+        return FromRGB(ColorHLSToRGB((short)hue, (short)lum, (short)Math.Max(sat, 4)));
     }
     public static Color ColorAdjustLuma(Color color, int value) {
         return FromRGB(ColorAdjustLuma(color.ToArgb(), (value * 10), true));
     }
     public static Color FromRGB(int rgb) {
         // Reads the low byte as blue and the third byte as red. Alpha is always 255.
-        byte[] itn = BitConverter.GetBytes(rgb);
-        return Color.FromArgb(itn[2], itn[1], itn[0]);
+        byte[] bytes = BitConverter.GetBytes(rgb);
+        return Color.FromArgb(bytes[2], bytes[1], bytes[0]);
     }
     public static bool HasShift {
         get { return ((Control.ModifierKeys & Keys.Shift) != 0); }

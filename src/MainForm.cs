@@ -644,11 +644,11 @@ internal class MainForm : Form {
 
 					if (!Common.IsEmpty(c)) {
 						if (AppSettings.GetState("ActiveColor")) {
-							int	r, g, b;
-							Common.ColorRGBToHLS(c.ToArgb(), out r, out g, out b);
+							int	hue, lum, sat;
+							Common.ColorRGBToHLS(c.ToArgb(), out hue, out lum, out sat);
 							// In active-color mode only the chosen luminance component is stored,
 							// not the color.
-							AppSettings.SetString((isLight ? "InBlackLuma" : "InLightLuma"), g.ToString());
+							AppSettings.SetString((isLight ? "InBlackLuma" : "InLightLuma"), lum.ToString());
 						}
 						else
 							AppSettings.SetString((isLight ? "InBlackMode" : "InLightMode"), new ColorConverter().ConvertToInvariantString(c));
