@@ -198,12 +198,12 @@ internal class MainForm : Form {
 	internal void Button_Clicked (object sender, EventArgs ea) {
 		// A null sender means the media library was not found and the dialog must look for
 		// MediaInfo.dll instead of a media file.
-		bool	isOpen = (sender == null);
+		bool	findLibrary = (sender == null);
 //------------------
 		bool	hasShift =  Common.HasShift;
 
 		TextBox	text = textBox;
-		string	name = (isOpen) ? "Open" : ((Control)sender).Name;
+		string	name = (findLibrary) ? "Open" : ((Control)sender).Name;
 
 		if (name == "Exit")
 			Exit(true);
@@ -239,7 +239,7 @@ internal class MainForm : Form {
 				aExts = "";
 			}
 //------------------
-			if (hasShift && !isOpen) {
+			if (hasShift && !findLibrary) {
 				Registered	registV, registA;
 				Control		host = Controls[0];
 				Control.ControlCollection	cols = host.Controls;
@@ -283,7 +283,7 @@ internal class MainForm : Form {
 				dialog.Filter = filter;
 			}
 //------------
-			if (isOpen) {
+			if (findLibrary) {
 				dialog.Title = FindDll;
 				dialog.FilterIndex = index;
 				dialog.FileName = "MediaInfo.dll";
@@ -300,7 +300,7 @@ internal class MainForm : Form {
 				
 				// Picking MediaInfo.dll in either mode records its folder as the library path
 				// instead of showing info for it.
-				if (isOpen || Common.TheSame(Path.GetFileName(path), "MediaInfo.dll")) {
+				if (findLibrary || Common.TheSame(Path.GetFileName(path), "MediaInfo.dll")) {
 					string	p = MediaInfo.FindMediaPath(Path.GetDirectoryName(path), true);
 
 					if (p != null)
@@ -594,7 +594,7 @@ internal class MainForm : Form {
 		if (isAlt) {
 			// In dark mode the active-color keys act on the black settings, and Alt+O toggles
 			// RandomBlack instead of RandomLight.
-			bool	isLight = AppSettings.GetState("UseDarkMode");
+			bool	useDark = AppSettings.GetState("UseDarkMode");
 			string	name = (keyCode == Keys.W) ? "Wrap" :
 						((keyCode == Keys.M) ? "Plus" :
 						((keyCode == Keys.T) ? "TopLeftEdge" :
@@ -602,7 +602,7 @@ internal class MainForm : Form {
 						((keyCode == Keys.R) ? "RunMultiple" :
 						((keyCode == Keys.U) ? "UseDarkMode" :
 						((keyCode == Keys.A) ? "ActiveColor" :
-						((keyCode == Keys.O) ? (isLight ? "RandomBlack" : "RandomLight") : null)))))));
+						((keyCode == Keys.O) ? (useDark ? "RandomBlack" : "RandomLight") : null)))))));
 			if (name != null) {
 				CheckBox	box = cols[name] as CheckBox;
 
@@ -648,10 +648,10 @@ internal class MainForm : Form {
 							Common.ColorRGBToHLS(c.ToArgb(), out hue, out lum, out sat);
 							// In active-color mode only the chosen luminance component is stored,
 							// not the color.
-							AppSettings.SetString((isLight ? "InBlackLuma" : "InLightLuma"), lum.ToString());
+							AppSettings.SetString((useDark ? "InBlackLuma" : "InLightLuma"), lum.ToString());
 						}
 						else
-							AppSettings.SetString((isLight ? "InBlackMode" : "InLightMode"), new ColorConverter().ConvertToInvariantString(c));
+							AppSettings.SetString((useDark ? "InBlackMode" : "InLightMode"), new ColorConverter().ConvertToInvariantString(c));
 						ResetColor(true);
 					}
 				}
@@ -710,7 +710,7 @@ internal class MainForm : Form {
 			return false;
 
 		Color	color = backColor;
-		string	session;
+		string	setting;
 
 		// Colors are computed only when backColor was cleared; later paints reuse the cached pair.
 		if (Common.IsEmpty(color)) {
@@ -718,23 +718,23 @@ internal class MainForm : Form {
 			bool	useDark = AppSettings.GetState("UseDarkMode");
 
 			if (!AppSettings.GetState("ActiveColor")) {
-				session = AppSettings.GetString(useDark ? "InBlackMode" : "InLightMode");
+				setting = AppSettings.GetString(useDark ? "InBlackMode" : "InLightMode");
 
 				color = (useDark ? Color.Gray : Color.Linen);
 
-				if (!Common.IsEmpty(session)) {
+				if (!Common.IsEmpty(setting)) {
 					// A setting may be a known color name, an HTML color or an invariant color
 					// string; if none parses, the default color stays.
-					Color	temp = Color.FromName(session);
+					Color	temp = Color.FromName(setting);
 
 					if (temp.IsKnownColor)
 						color = temp;
 					else {
 						try {
 							try {
-								color = ColorTranslator.FromHtml(session);
+								color = ColorTranslator.FromHtml(setting);
 							} catch {
-								color = (Color)(new ColorConverter()).ConvertFromInvariantString(session);
+								color = (Color)(new ColorConverter()).ConvertFromInvariantString(setting);
 							}
 						} catch {
 						}
@@ -862,14 +862,14 @@ internal class MainForm : Form {
 						try {
 							reader = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read));
 
-							uint	ui = reader.ReadUInt32();
+							uint	signature = reader.ReadUInt32();
 							// Checks whether the content signature contradicts the extension: RIFF
 							// bytes in a .mkv, or the EBML header in a .avi. A match names the
 							// real type in the caption.
-							if (!isAvi && ui == 0x46464952U)		// RIFF
+							if (!isAvi && signature == 0x46464952U)		// RIFF
 								add = "avi";
 
-							if (!isMkv && ui == 0xA3DF451A)			// 1A 45 DF A3
+							if (!isMkv && signature == 0xA3DF451A)			// 1A 45 DF A3
 								add = "mkv";
 
 							if (!same)
