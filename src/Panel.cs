@@ -77,11 +77,11 @@ class Registered : UserControl {
     public int Bits {
         get {
             CheckedListBox.CheckedIndexCollection bits = ((CheckedListBox)Controls[3]).CheckedIndices;
-            int index = 0;
+            int mask = 0;
             for (int i = 0; i < bits.Count; i++) {
-                index |= 1 << bits[i];
+                mask |= 1 << bits[i];
             }
-            return index;
+            return mask;
         }
     }
     /// <summary>
@@ -174,38 +174,36 @@ class Registered : UserControl {
     }
     /// <summary>
     /// Lays out the children from the font height. For example, line 16 gives air 8 and places the
-    /// list 16 + heig + 8 from the top.
+    /// list 16 + rowHeight + 8 from the top.
     /// </summary>
     protected override void OnParentChanged(EventArgs e) {
-        const int two = 2;
-        const int half = 2;
         Control.ControlCollection items = Controls;
         Control forAll = items[0];
         Control boxAll = items[1];
         Control setAll = items[2];
-        Control makeIt = items[4];
-        Control toPrev = items[5];
+        Control toPrev = items[4];
+        Control makeIt = items[5];
         Control listBox = items[3];
         Size size = ClientSize;
         int height = size.Height;
         int width = size.Width;
         int line = FontHeight;
         int air = line / 2;
-        int heig = Math.Max(forAll.Height, boxAll.Height);
-        setAll.Top = forAll.Top = boxAll.Top = makeIt.Left = listBox.Left = forAll.Left = line;
-        forAll.Width = setAll.Width = boxAll.Height = heig;
+        int rowHeight = Math.Max(forAll.Height, boxAll.Height);
+        setAll.Top = forAll.Top = boxAll.Top = toPrev.Left = listBox.Left = forAll.Left = line;
+        forAll.Width = setAll.Width = boxAll.Height = rowHeight;
         // With a default font taller than 13 the square buttons grow by 1; otherwise they shrink
         // by 1.
-        forAll.Height = setAll.Height = heig + (DefaultFont.Height > 13 ? 1 : -1);
-        toPrev.Height = makeIt.Height = line + 10;
-        makeIt.Top = toPrev.Top = height - line - line - 10;
-        listBox.Top = line + heig + air;
-        listBox.Width = width - (line * two);
-        makeIt.Width = toPrev.Width = (listBox.Width - air) / half;
-        listBox.Height = makeIt.Top - listBox.Top - air;
-        setAll.Left = width - line - heig;
-        toPrev.Left = makeIt.Right + air;
-        boxAll.Left = line + heig + (air / 2);
-        boxAll.Width = width - ((heig + line) * two) - air;
+        forAll.Height = setAll.Height = rowHeight + (DefaultFont.Height > 13 ? 1 : -1);
+        makeIt.Height = toPrev.Height = line + 10;
+        toPrev.Top = makeIt.Top = height - line - line - 10;
+        listBox.Top = line + rowHeight + air;
+        listBox.Width = width - (line * 2);
+        toPrev.Width = makeIt.Width = (listBox.Width - air) / 2;
+        listBox.Height = toPrev.Top - listBox.Top - air;
+        setAll.Left = width - line - rowHeight;
+        makeIt.Left = toPrev.Right + air;
+        boxAll.Left = line + rowHeight + (air / 2);
+        boxAll.Width = width - ((rowHeight + line) * 2) - air;
     }
 }
