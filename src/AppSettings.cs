@@ -119,7 +119,7 @@ internal static class AppSettings
         try
         {
             String text;
-            Int32 index = 0;
+            Int32 width = 0;
             s = new StreamReader(fileName);
 
             while ((text = s.ReadLine()) != null)
@@ -127,7 +127,7 @@ internal static class AppSettings
                 String key;
                 String value;
 
-                if (!Common.GetParts(text, '=', ';', out key, out value, ref index))
+                if (!Common.GetParts(text, '=', ';', out key, out value, ref width))
                     continue;
 
                 // Keys not already known are ignored, which drops stale or misspelled entries from

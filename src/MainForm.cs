@@ -180,9 +180,8 @@ internal class MainForm : Form {
 			return;
 
 		var	box = (CheckBox)sender;
-		var	text = textBox;
 		if (box.Name == "Wrap") {
-			AppSettings.SetState("WordWrapped", text.WordWrap = box.Checked);
+			AppSettings.SetState("WordWrapped", textBox.WordWrap = box.Checked);
 			SetTextBoxIndent();
 		} else {
 			CheckState	state = box.CheckState;
@@ -192,7 +191,7 @@ internal class MainForm : Form {
 
 			ShowInfo(filePath);
 		}
-		text.Focus();
+		textBox.Focus();
 	}
 
 	internal void Button_Clicked (object sender, EventArgs ea) {
@@ -202,7 +201,6 @@ internal class MainForm : Form {
 //------------------
 		bool	hasShift =  Common.HasShift;
 
-		TextBox	text = textBox;
 		string	name = (findLibrary) ? "Open" : ((Control)sender).Name;
 
 		if (name == "Exit")
@@ -211,13 +209,13 @@ internal class MainForm : Form {
 		if (name == "Copy") {
 			// Shift copies the info as an HTML table; otherwise it copies the selection, or the
 			// whole text when nothing is selected.
-			string	copy = (hasShift) ? SetInfoText(infoText, true) : ((text.SelectionLength == 0) ? text.Text : text.SelectedText);
+			string	copy = (hasShift) ? SetInfoText(infoText, true) : ((textBox.SelectionLength == 0) ? textBox.Text : textBox.SelectedText);
 
 			if (!Common.IsEmpty(copy)) {
 				Clipboard.SetText(copy);
 				ShowText("Copied", true);
 			}
-			text.Focus();
+			textBox.Focus();
 		}
 //------------------
 		if (name == "Open") {
@@ -311,7 +309,7 @@ internal class MainForm : Form {
 					ShowInfo(path);
 				}
 			}
-			text.Focus();
+			textBox.Focus();
 		}
 	}
 
@@ -531,16 +529,15 @@ internal class MainForm : Form {
 			keyCode = Keys.NumPad5;
 
 		Control host = Controls[0];
-		TextBox text = textBox;
 //------------
 		if (keyCode == Keys.Escape) {
 			if (host.Visible)
 				host.Visible = false;
-			else if (text.SelectionLength != 0)
-				text.SelectionLength = 0;
+			else if (textBox.SelectionLength != 0)
+				textBox.SelectionLength = 0;
 			else
-				if (!text.Focused)
-					text.Focus();
+				if (!textBox.Focused)
+					textBox.Focus();
 				else {
 					return base.ProcessDialogKey(keyData);
 				}
@@ -670,7 +667,7 @@ internal class MainForm : Form {
 			bool	isNum = ((keyCode > Keys.NumPad0 && keyCode <= Keys.NumPad9));
 
 			if (hasAlt && (isNum || isDigit)) {
-				Common.MoveInScreen(this, (ScreenPosition)Enum.ToObject(typeof(ScreenPosition), isNum ? (keyCode - Keys.NumPad0) : (int)Enum.Parse(typeof(MoveKeys), keyCode.ToString())), hasCtrl);
+				Common.MoveInScreen(this, (ScreenPosition)(isNum ? (keyCode - Keys.NumPad0) : (int)Enum.Parse(typeof(MoveKeys), keyCode.ToString())), hasCtrl);
 				return true;
 			}
 		}
