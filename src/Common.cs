@@ -50,9 +50,9 @@ internal static class Common {
     public static bool GetParts(string line, char chr, char rem, out string name, out string data, ref int maxLength) {
         name = data = null;
         line = Substring(line, line.IndexOf(rem));
-        int a = 0, idx;
-        while ((idx = line.IndexOf(chr, a)) > 0 && !char.IsWhiteSpace(line, idx - 1)) {
-            a = idx + 1;
+        int start = 0, idx;
+        while ((idx = line.IndexOf(chr, start)) > 0 && !char.IsWhiteSpace(line, idx - 1)) {
+            start = idx + 1;
         }
         if (idx > 0) {
             name = Substring(line, idx);

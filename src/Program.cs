@@ -135,12 +135,12 @@ internal static class Program
             AppSettings.SetString("LibraryPath", library);
 
         // Lets the form save its state when Windows logs off or shuts down.
-        Microsoft.Win32.SystemEvents.SessionEnding += new Microsoft.Win32.SessionEndingEventHandler(SystemEvents_SessionEnding);
+        SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
 
         Application.Run(form);
     }
 
-    private static void SystemEvents_SessionEnding(Object sender, Microsoft.Win32.SessionEndingEventArgs ea)
+    private static void SystemEvents_SessionEnding(Object sender, SessionEndingEventArgs ea)
     {
         MainForm.Exit(false);
     }
